@@ -109,11 +109,15 @@ namespace UpdaterWpf
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 if (_data.AutoClose)
                 {
                     Close();
+                }
+                else
+                {
+                    ShowError(ex.Message);
                 }
             }
         }
@@ -122,6 +126,8 @@ namespace UpdaterWpf
         {
             double bytesIn = double.Parse(e.BytesReceived.ToString());
             double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            if (totalBytes <= 0)
+                return;
             double percentage = bytesIn / totalBytes * 100;
             ProgressBar.Value = int.Parse(Math.Truncate(percentage).ToString(CultureInfo.InvariantCulture));
         }
@@ -212,7 +218,6 @@ namespace UpdaterWpf
             }
 
             _wb?.Client.CancelAsync();
-            Close();
         }
     }
 }
