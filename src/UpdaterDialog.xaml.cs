@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Globalization;
 using System.Net;
 using System.Windows;
 using System.Windows.Media;
@@ -124,12 +123,12 @@ namespace UpdaterWpf
 
         private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double bytesIn = double.Parse(e.BytesReceived.ToString());
-            double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            double bytesIn = e.BytesReceived;
+            double totalBytes = e.TotalBytesToReceive;
             if (totalBytes <= 0)
                 return;
             double percentage = bytesIn / totalBytes * 100;
-            ProgressBar.Value = int.Parse(Math.Truncate(percentage).ToString(CultureInfo.InvariantCulture));
+            ProgressBar.Value = Math.Truncate(percentage);
         }
 
         private void UpdateUi()
