@@ -14,7 +14,7 @@ namespace UpdaterWpf
     {
         private readonly UpdateLogic _logic = new UpdateLogic();
         private bool _runningUpdate;
-        private WebDownloader _wb;
+        private WebDownloader _downloader;
         private readonly UpdaterData _data;
         private RemoteUpdateData _remoteData;
         public UpdaterDialog(UpdaterData data)
@@ -77,10 +77,10 @@ namespace UpdaterWpf
             ButtonStartUpdate.IsEnabled = false;
             ButtonUpdateLater.IsEnabled = false;
             _runningUpdate = true;
-            _wb = new WebDownloader(_remoteData.DownloadURL);
-            _wb.Client.DownloadProgressChanged += Client_DownloadProgressChanged;
-            _wb.Client.DownloadFileCompleted += Client_DownloadFileCompleted;
-            _wb.DownloadFile();
+            _downloader = new WebDownloader(_remoteData.DownloadURL);
+            _downloader.Client.DownloadProgressChanged += Client_DownloadProgressChanged;
+            _downloader.Client.DownloadFileCompleted += Client_DownloadFileCompleted;
+            _downloader.DownloadFile();
         }
 
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -216,7 +216,7 @@ namespace UpdaterWpf
                 return;
             }
 
-            _wb?.Client.CancelAsync();
+            _downloader?.Client.CancelAsync();
         }
     }
 }
